@@ -43,7 +43,9 @@ namespace FbZipToBluesky
             {
                 this.Text = LocalizationManager.Get("FeedPicker_Title");
                 lblHint.Text = LocalizationManager.Get("FeedPicker_Hint");
+#if NETCOREAPP
                 txtNew.PlaceholderText = LocalizationManager.Get("FeedPicker_Placeholder");
+#endif
                 btnAdd.Text = LocalizationManager.Get("Common_Add");
                 btnRemove.Text = LocalizationManager.Get("Common_Remove");
                 btnOk.Text = LocalizationManager.Get("Common_OK");
@@ -196,7 +198,9 @@ namespace FbZipToBluesky
             // txtNew
             txtNew.Location = new System.Drawing.Point(12, 232);
             txtNew.Size = new System.Drawing.Size(180, 26);
+#if NETCOREAPP
             txtNew.PlaceholderText = "Feed name or URI";
+#endif
 
             // btnAdd
             btnAdd.Location = new System.Drawing.Point(200, 230);

@@ -63,7 +63,9 @@ namespace FbZipToBluesky
             {
                 Text                  = Localization.LocalizationManager.Get("HashtagPicker_Title");
                 lblHint.Text          = Localization.LocalizationManager.Get("HashtagPicker_Hint");
+#if NETCOREAPP
                 txtNew.PlaceholderText= Localization.LocalizationManager.Get("HashtagPicker_Placeholder");
+#endif
                 btnAdd.Text           = Localization.LocalizationManager.Get("Common_Add");
                 btnRemoveFromList.Text= Localization.LocalizationManager.Get("Common_Remove");
                 btnOk.Text            = Localization.LocalizationManager.Get("Common_OK");
@@ -196,7 +198,9 @@ namespace FbZipToBluesky
 
             txtNew.Location = new System.Drawing.Point(12, 272);
             txtNew.Size = new System.Drawing.Size(180, 26);
+#if NETCOREAPP
             txtNew.PlaceholderText = "New hashtag";
+#endif
 
             btnAdd.Location = new System.Drawing.Point(200, 270);
             btnAdd.Size = new System.Drawing.Size(55, 28);

@@ -33,7 +33,9 @@ namespace FbZipToBluesky
                 lblHint.Text          = Localization.LocalizationManager.Get("License_Hint");
                 btnActivate.Text      = Localization.LocalizationManager.Get("License_Activate");
                 btnClose.Text         = Localization.LocalizationManager.Get("Common_Close");
+#if NETCOREAPP
                 txtLicenseKey.PlaceholderText = Localization.LocalizationManager.Get("License_KeyPlaceholder");
+#endif
 
                 if (LicenseValidator.IsLicenseApproved())
                 {
@@ -99,7 +101,9 @@ namespace FbZipToBluesky
 
             txtLicenseKey.Location = new System.Drawing.Point(16, 80);
             txtLicenseKey.Size = new System.Drawing.Size(360, 26);
+#if NETCOREAPP
             txtLicenseKey.PlaceholderText = "License key";
+#endif
 
             btnActivate.Location = new System.Drawing.Point(16, 118);
             btnActivate.Size = new System.Drawing.Size(120, 32);

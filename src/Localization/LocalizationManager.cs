@@ -1,0 +1,177 @@
+using System.Collections.Generic;
+
+namespace FbZipToBluesky.Localization
+{
+    /// <summary>
+    /// Captions for every form. English is the only table; an unknown key comes back as itself,
+    /// so a missing text shows its key instead of throwing.
+    /// </summary>
+    public static class LocalizationManager
+    {
+        private static readonly Dictionary<string, string> English = new Dictionary<string, string>
+        {
+            ["Common_Add"] = "Add",
+            ["Common_Cancel"] = "Cancel",
+            ["Common_Close"] = "Close",
+            ["Common_OK"] = "OK",
+            ["Common_Remove"] = "Remove",
+            ["Common_Skip"] = "Skip",
+
+            ["About_Title"] = "About",
+            ["About_Info"] = "FbZipToBluesky\nCreated by Alex Example\n© 2026",
+
+            ["AlbumDryRun_Title"] = "Album Dry‑Run Preview",
+
+            ["AlbumPreview_Title"] = "Album Preview",
+            ["AlbumPreview_AlbumName"] = "Album Name:",
+            ["AlbumPreview_AlbumDescription"] = "Album Description:",
+            ["AlbumPreview_PostUp"] = "↑",
+            ["AlbumPreview_PostDown"] = "↓",
+            ["AlbumPreview_ImgUp"] = "↑",
+            ["AlbumPreview_ImgDown"] = "↓",
+            ["AlbumPreview_PostingMode"] = "Posting Mode:",
+            ["AlbumPreview_RootStyle"] = "Root Style:",
+
+            ["Batch_Title"] = "Review all posts — Batch",
+            ["Batch_Hint"] = "Select posts to review or post. Click column headers to sort. Use type buttons to select by group (Images, Videos, etc.).",
+            ["Batch_SelectAll"] = "Select all",
+            ["Batch_DeselectAll"] = "Deselect all",
+            ["Batch_SelectImages"] = "Images",
+            ["Batch_SelectVideos"] = "Videos",
+            ["Batch_SelectBoth"] = "Both",
+            ["Batch_SelectTextOnly"] = "Text only",
+            ["Batch_ReviewSelected"] = "Review selected",
+            ["Batch_PostSelected"] = "Post selected",
+            ["Batch_ColPost"] = "#",
+            ["Batch_ColType"] = "Type",
+            ["Batch_ColDetails"] = "Details",
+            ["Batch_ColStatus"] = "Status",
+            ["Batch_StatusNotInBatch"] = "Not in batch",
+            ["Batch_StatusPosted"] = "Posted",
+            ["Batch_TypeImages"] = "Images",
+            ["Batch_TypeVideos"] = "Videos",
+            ["Batch_TypeBoth"] = "Both",
+            ["Batch_TypeTextOnly"] = "Text only",
+            ["Batch_DryRun"] = "Dry run is ON — no posts will be sent to Bluesky.",
+            ["Batch_DryRunUncheck"] = "Uncheck \"Dry run\" in the main window to post for real.",
+            ["Batch_SelectOneReview"] = "Select at least one post to review.",
+            ["Batch_SelectOnePost"] = "Select at least one post to post.",
+            ["Batch_FailedPostItem"] = "Post {0} failed: {1}",
+            ["Batch_DonePostedSkipped"] = "Done. Posted: {0}, skipped: {1}.",
+
+            ["FeedPicker_Title"] = "Select feed",
+            ["FeedPicker_Hint"] = "Select a feed to add this post to, or (None). You can add feed names/URIs below.",
+            ["FeedPicker_Placeholder"] = "Feed name or URI",
+            ["FeedPicker_None"] = "(None)",
+
+            ["HashtagManager_Title"] = "Hashtag Manager",
+            ["HashtagManager_Existing"] = "Existing Hashtags:",
+            ["HashtagManager_AddNew"] = "Add New Hashtag:",
+            ["HashtagManager_RemoveSelected"] = "Remove Selected",
+
+            ["HashtagPicker_Title"] = "Select hashtags",
+            ["HashtagPicker_Hint"] = "Multi-select from the list. Add new hashtags below.",
+            ["HashtagPicker_Placeholder"] = "New hashtag",
+
+            ["License_Title"] = "License",
+            ["License_Hint"] = "Posting to Bluesky requires an approved license. Enter your license key below to activate.",
+            ["License_KeyPlaceholder"] = "License key",
+            ["License_Activate"] = "Activate",
+            ["License_AlreadyApproved"] = "Your license is already approved.",
+            ["License_Approved"] = "License approved.",
+            ["License_ApprovedMessage"] = "Your license is approved. Posting to Bluesky is now enabled.",
+            ["License_EnterKey"] = "Please enter a license key.",
+            ["License_InvalidKey"] = "This license key is not valid.",
+
+            ["Login_Title"] = "Bluesky Login",
+            ["Login_Handle"] = "Handle:",
+            ["Login_Password"] = "App Password:",
+            ["Login_SaveCredentials"] = "Save credentials for next time",
+            ["Login_Login"] = "Login",
+
+            ["Post_NoMedia"] = "No media",
+            ["Post_Images"] = "images",
+            ["Post_Videos"] = "videos",
+
+            ["Preview_Title"] = "Preview Post",
+            ["Preview_Timestamp"] = "Timestamp",
+            ["Preview_PostText"] = "Post text",
+            ["Preview_PrevImage"] = "Prev Image",
+            ["Preview_NextImage"] = "Next Image",
+            ["Preview_PrevPost"] = "Prev Post",
+            ["Preview_NextPost"] = "Next Post",
+            ["Preview_Feed"] = "Feed",
+            ["Preview_FeedButton"] = "Feed...",
+            ["Preview_AlbumName"] = "Album name",
+            ["Preview_AlbumDescription"] = "Album description",
+            ["Preview_Hashtags"] = "Hashtags",
+            ["Preview_HashtagsButton"] = "Hashtags...",
+            ["Preview_NoHashtags"] = "No hashtags",
+            ["Preview_AlbumMode"] = "Album mode",
+            ["Preview_RootStyle"] = "Root style",
+            ["Preview_SaveDraft"] = "Save and next",
+            ["Preview_PostToBluesky"] = "Post to Bluesky",
+            ["Preview_ExtractedTextsList"] = "Extracted texts (from Facebook)",
+            ["Preview_ExtractedTextsHint"] = "Assign the correct text to each image using the dropdown below or on each thumbnail. None are pre-assigned.",
+            ["Preview_AssociateCaption"] = "Caption for this image:",
+            ["Preview_AssociateNone"] = "(None)",
+            ["Preview_AssociateExtractedItem"] = "Text {0}",
+            ["Preview_OnBluesky"] = "Preview on Bluesky",
+            ["Preview_IncludePostInUpload"] = "Include this post when posting",
+            ["Preview_IncludeInUpload"] = "Include",
+            ["Preview_ImageCounterFormat"] = "{0}/{1}",
+            ["Preview_NoPosts"] = "No posts",
+
+            ["Settings_Title"] = "Settings",
+            ["Settings_PostingMode"] = "Default posting mode:",
+            ["Settings_AlbumBatch"] = "Album Batch Settings",
+            ["Settings_AutoApproveAlbums"] = "Auto-approve albums (no preview)",
+            ["Settings_PauseBeforeAlbum"] = "Pause before posting each album",
+            ["Settings_AlbumPostingMode"] = "Default album posting mode:",
+            ["Settings_AlbumRootStyle"] = "Default album root style:",
+            ["Settings_MaxUploadsPerSession"] = "Max uploads per session (0 = no limit):",
+
+            ["ZipInspect_TitlePrefix"] = "ZIP structure — ",
+            ["ZipInspect_Copy"] = "Copy to clipboard",
+            ["ZipInspect_NoZip"] = "No ZIP file selected, or the file does not exist.",
+            ["ZipInspect_ErrorPrefix"] = "Error:",
+            ["ZipInspect_ReportCopied"] = "Report copied to clipboard.",
+
+            ["Main_Title"] = "FbZipToBluesky",
+            ["Main_File"] = "File",
+            ["Main_OpenZip"] = "Open ZIP(s)...",
+            ["Main_ImportFacebookJson"] = "Import Facebook posts JSON...",
+            ["Main_ImportInstagramJson"] = "Import Instagram posts JSON...",
+            ["Main_SaveReview"] = "Save review...",
+            ["Main_LoadReview"] = "Load review...",
+            ["Main_Exit"] = "Exit",
+            ["Main_Tools"] = "Tools",
+            ["Main_Login"] = "Login...",
+            ["Main_License"] = "License...",
+            ["Main_Settings"] = "Settings...",
+            ["Main_Hashtags"] = "Hashtags...",
+            ["Main_AlbumDryRun"] = "Album dry-run preview...",
+            ["Main_Help"] = "Help",
+            ["Main_About"] = "About...",
+            ["Main_DryRun"] = "Dry run",
+            ["Main_Start"] = "Start",
+            ["Main_StatusNone"] = "No posts loaded.",
+            ["Main_StatusFormat"] = "{0} posts in {1} albums",
+            ["Main_NoPostsLoaded"] = "Open a ZIP or import a posts JSON first.",
+            ["Main_ZipFilter"] = "ZIP files (*.zip)|*.zip",
+            ["Main_JsonFilter"] = "JSON files (*.json)|*.json",
+            ["Main_SelectMediaFolder"] = "Select the media folder that belongs to this posts JSON.",
+            ["Main_ReviewSaved"] = "Review saved to {0}",
+            ["Main_ReviewLoaded"] = "Review loaded from {0}",
+            ["Main_ReviewFailed"] = "Could not read or write the review file: {0}",
+            ["Main_PauseBeforeAlbum"] = "Post album \"{0}\" now? No skips it, Cancel stops.",
+            ["Main_LicenseRequired"] = "Posting to Bluesky requires an approved license.",
+            ["Main_UploadLimitReached"] = "The upload limit for this session ({0}) has been reached."
+        };
+
+        public static string Get(string key)
+        {
+            return key != null && English.TryGetValue(key, out var text) ? text : key ?? "";
+        }
+    }
+}
