@@ -23,7 +23,7 @@ public class BlueskyClient
     public BlueskyClient(SettingsManager settings)
     {
         _settings = settings ?? throw new ArgumentNullException(nameof(settings));
-        _http = new HttpClient { BaseAddress = new Uri(BaseUrl) };
+        _http = new HttpClient { BaseAddress = new Uri(string.IsNullOrWhiteSpace(_settings.BlueskyServiceUrl) ? BaseUrl : _settings.BlueskyServiceUrl) };
         _http.DefaultRequestHeaders.Add("User-Agent", "FbZipToBluesky/1.0");
         _accessJwt = "";
         _did = "";

@@ -49,6 +49,8 @@ namespace FbZipToBluesky.Services
         public bool SaveCredentials { get; set; }
         /// <summary>Whether to include location/check-in (places) in uploads when the catalog or rules provide it.</summary>
         public bool IncludePlaces { get; set; }
+        /// <summary>Bluesky server address; blank means BlueskyClient's own default.</summary>
+        public string BlueskyServiceUrl { get; set; } = "";
 
         public void Save()
         {
