@@ -1135,7 +1135,10 @@ namespace FbZipToBluesky.Services
             return list;
         }
 
-        /// <summary>Instagram rows often omit <c>post</c>; use <c>media</c>, <c>creation_timestamp</c>, or <c>title</c>.</summary>
+        /// <summary>
+        /// Instagram rows often omit <c>post</c>; use <c>media</c> or <c>creation_timestamp</c>. A
+        /// title alone does not count, since Facebook posts carry one too.
+        /// </summary>
         private static bool LooksLikeInstagramPostObject(JsonElement el)
         {
             if (el.ValueKind != JsonValueKind.Object) return false;
@@ -1143,8 +1146,6 @@ namespace FbZipToBluesky.Services
                 return true;
             // The mere presence of creation_timestamp is enough, whatever its type.
             if (el.TryGetProperty("creation_timestamp", out _))
-                return true;
-            if (el.TryGetProperty("title", out var t) && t.ValueKind == JsonValueKind.String && !string.IsNullOrWhiteSpace(t.GetString()))
                 return true;
             return false;
         }
@@ -1155,9 +1156,8 @@ namespace FbZipToBluesky.Services
             try
             {
                 using var doc = JsonDocument.Parse(json);
-                // Any JSON holding post-like objects (a non-empty media array, creation_timestamp
-                // or a non-blank title) counts as Instagram. A Facebook posts file whose items
-                // carry a title therefore takes the Instagram path.
+                // Any JSON holding post-like objects (a non-empty media array or
+                // creation_timestamp) counts as Instagram.
                 return ResolveInstagramPostElements(doc.RootElement).Count > 0;
             }
             catch
@@ -1305,7 +1305,9 @@ namespace FbZipToBluesky.Services
                         return false;
                     return IsPathUnderAnyScopePrefix(n, scopePrefixes);
                 });
-                if (entry != null)
+                // One entry can end with several candidate names ("your_posts_1.json" also ends
+                // in "posts_1.json"), so it is added once.
+                if (entry != null && !list.Any(x => x.Item1.FullName == entry.FullName))
                     list.Add((entry, true));
             }
 
@@ -1321,7 +1323,7 @@ namespace FbZipToBluesky.Services
                             return false;
                         return IsPathUnderAnyScopePrefix(n, scopePrefixes);
                     });
-                    if (entry != null)
+                    if (entry != null && !list.Any(x => x.Item1.FullName == entry.FullName))
                         list.Add((entry, false));
                 }
             }
@@ -1855,9 +1857,8 @@ namespace FbZipToBluesky.Services
             // try JSON fields: MediaElement or RawElement
             try
             {
-                // With the typed model, RawElement and MediaElement stay Undefined unless the JSON
-                // carries properties of those exact names (case-insensitive), so attachments
-                // without them produce no URIs here.
+                // RawElement holds the attachment's "data" array; MediaElement stays Undefined
+                // unless the JSON carries a property of that exact name (case-insensitive).
                 if (att.MediaElement.ValueKind != JsonValueKind.Undefined && att.MediaElement.ValueKind != JsonValueKind.Null)
                 {
                     TraverseJsonForUris(att.MediaElement, results);
@@ -1995,7 +1996,7 @@ namespace FbZipToBluesky.Services
                 return string.Empty;
 
             // common top-level names
-            var tryKeys = new[] { "post", "message", "text", "content", "body", "caption", "title" };
+            var tryKeys = new[] { "post", "message", "text", "content", "body", "caption" };
             foreach (var key in tryKeys)
             {
                 if (element.TryGetProperty(key, out var el) && el.ValueKind == JsonValueKind.String)
@@ -2040,6 +2041,12 @@ namespace FbZipToBluesky.Services
                     }
                 }
             }
+
+            // A title such as "Alex Example updated his status." is the text only of a post that has
+            // none of its own.
+            if (element.TryGetProperty("title", out var titleEl) && titleEl.ValueKind == JsonValueKind.String
+                && LooksLikePostText(titleEl.GetString() ?? ""))
+                return DecodeFacebookApostrophe(titleEl.GetString()).Trim();
 
             // Last resort: walk the element and pick the longest prose-like string (skips URLs & epoch numbers)
             return DecodeFacebookApostrophe(CollectLongestProseString(element));
@@ -2155,6 +2162,6 @@ namespace FbZipToBluesky.Services
         }
 
         private class FacebookPostData { public string? PostText { get; set; } public string? Description { get; set; } }
-        private class FacebookAttachment { public JsonElement RawElement { get; set; } public JsonElement MediaElement { get; set; } }
+        private class FacebookAttachment { [System.Text.Json.Serialization.JsonPropertyName("data")] public JsonElement RawElement { get; set; } public JsonElement MediaElement { get; set; } }
     }
 }
