@@ -237,18 +237,10 @@ namespace FbZipToBluesky
         {
             if (!HasPosts())
                 return;
-            btnStart.Enabled = false;
-            try
-            {
-                if (SettingsManager.Current.PostingMode == PostingMode.Posts)
-                    ShowDialogOf(new BatchReviewForm(this, _result!.AllPosts), this);
-                else
-                    await PostAlbumsAsync();
-            }
-            finally
-            {
-                btnStart.Enabled = true;
-            }
+            if (SettingsManager.Current.PostingMode == PostingMode.Posts)
+                ShowDialogOf(new BatchReviewForm(this, _result!.AllPosts), this);
+            else
+                await PostAlbumsAsync();
         }
 
         private async Task PostAlbumsAsync()
