@@ -100,11 +100,6 @@ namespace FbZipToBluesky.Services
                 var vids = post.VideoPaths ?? new List<string>();
                 int totalMedia = imgs.Count + vids.Count;
 
-                // A saved post with no media entries is skipped entirely, including its post-level
-                // flags and timestamp.
-                if (pState.Media == null || pState.Media.Count == 0)
-                    continue;
-
                 post.Timestamp = pState.Timestamp;
                 post.IncludePostInUpload = pState.IncludePostInUpload;
                 post.PostedToBluesky = pState.PostedToBluesky;
@@ -116,6 +111,10 @@ namespace FbZipToBluesky.Services
                 // it may point at the parsed list.
                 if (pState.ExtractedTexts != null && pState.ExtractedTexts.Count > 0)
                     post.ExtractedTexts = pState.ExtractedTexts.ToList();
+
+                // A saved post with no media entries keeps only the post-level state above.
+                if (pState.Media == null || pState.Media.Count == 0)
+                    continue;
 
                 // Asegurar tamaño coherente antes de aplicar
                 int mediaCount = Math.Min(totalMedia, pState.Media.Count);

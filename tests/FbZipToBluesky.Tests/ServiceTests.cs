@@ -27,6 +27,8 @@ namespace FbZipToBluesky.Tests
             edited[0].PerMediaFeedUri = new List<string?> { null, "at://feed" };
             edited[0].AlbumName = "Summer";
             edited[1].IncludePostInUpload = false;
+            edited[1].AlbumName = "Notes";
+            edited[1].ExtractedTexts = new List<string> { "Edited words" };
             string file = Path.Combine(Dir, "review.json");
 
             ReviewStateIo.WriteToFile(ReviewStateIo.SaveFromPosts("export.zip", edited), file);
@@ -39,8 +41,9 @@ namespace FbZipToBluesky.Tests
             Assert.Equal(new[] { "#sea" }, fresh[0].PerMediaHashtags![0]);
             Assert.Equal(edited[0].PerMediaFeedUri, fresh[0].PerMediaFeedUri);
             Assert.Equal("Summer", fresh[0].AlbumName);
-            // A post without media has no media entries, so its saved flags are not applied.
-            Assert.True(fresh[1].IncludePostInUpload);
+            Assert.False(fresh[1].IncludePostInUpload);
+            Assert.Equal("Notes", fresh[1].AlbumName);
+            Assert.Equal(new[] { "Edited words" }, fresh[1].ExtractedTexts);
         }
 
         [Fact]
