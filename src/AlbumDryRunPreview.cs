@@ -105,11 +105,11 @@ namespace FbZipToBluesky
 
             string fileName = lstMedia.SelectedItem!.ToString()!;
 
-            // Matches on the listed file name alone: the first path ending with it wins, with
+            // Matches on the listed file name alone: the first path with that file name wins, with
             // images searched before videos.
             string? fullPath =
-                post.ImagePaths.FirstOrDefault(p => p.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)) ??
-                post.VideoPaths.FirstOrDefault(p => p.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
+                post.ImagePaths.FirstOrDefault(p => Path.GetFileName(p).Equals(fileName, StringComparison.OrdinalIgnoreCase)) ??
+                post.VideoPaths.FirstOrDefault(p => Path.GetFileName(p).Equals(fileName, StringComparison.OrdinalIgnoreCase));
 
             // A file missing on disk leaves both previews hidden.
             if (fullPath == null || !File.Exists(fullPath))
@@ -130,7 +130,10 @@ namespace FbZipToBluesky
                 videoPreview.Visible = false;
                 picturePreview.Visible = true;
 
+                // The picture shown before is disposed once the new one has loaded.
+                var previous = picturePreview.Image;
                 picturePreview.Image = LoadImageUnlocked(fullPath);
+                previous?.Dispose();
             }
         }
 

@@ -100,11 +100,11 @@ namespace FbZipToBluesky
             var post = workingPosts[lstPosts.SelectedIndex];
             var fileName = lstImages.SelectedItem.ToString();
 
-            // Items are matched by file-name suffix. If two paths share a name, the first one is
+            // Items are matched by file name. If two paths share a name, the first one is
             // previewed, and images are searched before videos.
             string path =
-                post.ImagePaths.FirstOrDefault(p => p.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)) ??
-                post.VideoPaths.FirstOrDefault(p => p.EndsWith(fileName, StringComparison.OrdinalIgnoreCase));
+                post.ImagePaths.FirstOrDefault(p => Path.GetFileName(p).Equals(fileName, StringComparison.OrdinalIgnoreCase)) ??
+                post.VideoPaths.FirstOrDefault(p => Path.GetFileName(p).Equals(fileName, StringComparison.OrdinalIgnoreCase));
 
             if (path == null || !File.Exists(path))
                 return;
@@ -123,7 +123,10 @@ namespace FbZipToBluesky
             {
                 videoPreview.Visible = false;
                 picturePreview.Visible = true;
+                // The picture shown before is disposed once the new one has loaded.
+                var previous = picturePreview.Image;
                 picturePreview.Image = LoadImageUnlocked(path);
+                previous?.Dispose();
             }
         }
 
@@ -182,7 +185,8 @@ namespace FbZipToBluesky
             combined.AddRange(post.VideoPaths.Select(p => (false, p)));
 
             int index = lstImages.SelectedIndex;
-            if (index <= 0)
+            // Images always come before videos in the post, so an item cannot cross that boundary.
+            if (index <= 0 || combined[index].isImage != combined[index - 1].isImage)
                 return;
 
             var tmp = combined[index];
@@ -210,7 +214,7 @@ namespace FbZipToBluesky
             combined.AddRange(post.VideoPaths.Select(p => (false, p)));
 
             int index = lstImages.SelectedIndex;
-            if (index < 0 || index >= combined.Count - 1)
+            if (index < 0 || index >= combined.Count - 1 || combined[index].isImage != combined[index + 1].isImage)
                 return;
 
             var tmp = combined[index];

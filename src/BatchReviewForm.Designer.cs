@@ -177,8 +177,10 @@ namespace FbZipToBluesky
             btnClose.Text = "Close";
             btnClose.Click += btnClose_Click;
 
-            this.Controls.Add(pnlBatchActions);
+            // The fill panel goes first, so it is docked last and takes only the space the
+            // bottom panel leaves.
             this.Controls.Add(pnlListHost);
+            this.Controls.Add(pnlBatchActions);
             pnlListHost.ResumeLayout(false);
             pnlBatchActions.ResumeLayout(false);
             this.ResumeLayout(true);

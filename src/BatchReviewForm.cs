@@ -157,7 +157,7 @@ namespace FbZipToBluesky
             lstPosts.Items[0].EnsureVisible();
         }
 
-        /// <summary>Updates only the Status column for the row whose post index matches (avoids full list refresh and preserves sort).</summary>
+        /// <summary>Updates the check box and the Status column for the row whose post index matches (avoids full list refresh and preserves sort).</summary>
         private void UpdateRowStatusForPostIndex(int postIndex)
         {
             // Searches by Tag rather than by position, because after a sort the row for a post can
@@ -166,6 +166,7 @@ namespace FbZipToBluesky
             {
                 if (item.Tag is int origIndex && origIndex == postIndex && item.SubItems.Count > 3)
                 {
+                    item.Checked = _posts[postIndex].IncludePostInUpload;
                     item.SubItems[3].Text = GetStatusDisplayText(_posts[postIndex]);
                     return;
                 }
@@ -301,6 +302,9 @@ namespace FbZipToBluesky
             // Read once, so every post in this run uses the same mode even if the owner's flag
             // changes mid-batch.
             bool dryRun = _owner.IsDryRun;
+            // Disabled until the run ends, so a second click cannot start a second run over the
+            // same posts while one is being uploaded.
+            btnPostSelected.Enabled = false;
 
             int posted = 0;
             int skipped = 0;
@@ -309,6 +313,8 @@ namespace FbZipToBluesky
             // go out one at a time in index order.
             foreach (var idx in selectedIndices)
             {
+                // Closing the window while a post was being uploaded ends the run.
+                if (IsDisposed) break;
                 var post = _posts[idx];
                 using var preview = new FormPreview(post);
                 preview.IsDryRun = _owner.IsDryRun;
@@ -331,6 +337,7 @@ namespace FbZipToBluesky
 
                 if (!post.IncludePostInUpload)
                 {
+                    UpdateRowStatusForPostIndex(idx);
                     skipped++;
                     continue; // User unchecked "Include post in upload"
                 }
@@ -349,6 +356,7 @@ namespace FbZipToBluesky
                 }
             }
 
+            btnPostSelected.Enabled = true;
             MessageBox.Show(string.Format(LocalizationManager.Get("Batch_DonePostedSkipped"), posted, skipped));
         }
 

@@ -101,7 +101,7 @@ namespace FbZipToBluesky
         /// <summary>
         /// Reflects the hashtags of the slice last loaded or picked.
         /// </summary>
-        public List<string> FinalHashtags => CurrentPost?.AppliedHashtags?.ToList() ?? new List<string>();
+        public List<string> FinalHashtags => _posts.Count == 0 ? new List<string>() : CurrentPost?.AppliedHashtags?.ToList() ?? new List<string>();
         public string FinalAlbumName => txtAlbumName.Text.Trim();
         public string FinalAlbumDescription => txtAlbumDescription.Text.Trim();
         /// <summary>
@@ -180,6 +180,7 @@ namespace FbZipToBluesky
             // Ignores -1 (cleared list) and re-selecting the post already shown.
             if (cmbPostSelector.SelectedIndex >= 0 && cmbPostSelector.SelectedIndex < _posts.Count && cmbPostSelector.SelectedIndex != _currentPostIndex)
             {
+                SaveCurrentSlice();
                 _currentPostIndex = cmbPostSelector.SelectedIndex;
                 DisplayCurrentPost();
             }
@@ -271,6 +272,12 @@ namespace FbZipToBluesky
             if (lblAssociateCaption != null) lblAssociateCaption.Visible = showImageAssociate;
             if (cmbAssociateExtracted != null) cmbAssociateExtracted.Visible = showImageAssociate;
 
+            // The old thumbnails and their pictures are released before the new ones are built.
+            foreach (var old in flowThumbnails.Controls.Cast<Control>().ToList())
+            {
+                (old.Controls[0] as PictureBox)?.Image?.Dispose();
+                old.Dispose();
+            }
             flowThumbnails.Controls.Clear();
             for (int i = 0; i < all.Count; i++)
             {
@@ -294,7 +301,7 @@ namespace FbZipToBluesky
                         // locked.
                         using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                         {
-                            var bmp = System.Drawing.Image.FromStream(fs);
+                            using var bmp = System.Drawing.Image.FromStream(fs);
                             pb.Image = new Bitmap(bmp);
                         }
                     }
@@ -329,6 +336,8 @@ namespace FbZipToBluesky
                     };
                     pnl.Controls.Add(lbl);
                     pnl.Click += Thumbnail_Click;
+                    // The label fills the panel and takes the clicks, so it selects the panel's media.
+                    lbl.Click += (s, ev) => Thumbnail_Click(pnl, ev);
                     thumb = pnl;
                 }
 
@@ -434,6 +443,7 @@ namespace FbZipToBluesky
             else
             {
                 pbMain.Image = null;
+                lblMainOverlay.Visible = false;
                 lblImageCounter.Text = string.Format(LocalizationManager.Get("Preview_ImageCounterFormat"), 0, 0);
             }
 
@@ -746,11 +756,12 @@ namespace FbZipToBluesky
 
             if (IsImageFile(path))
             {
+                lblMainOverlay.Visible = false;
                 try
                 {
                     using (var fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                     {
-                        var bmp = System.Drawing.Image.FromStream(fs);
+                        using var bmp = System.Drawing.Image.FromStream(fs);
                         // The previous image is disposed before it is replaced.
                         pbMain.Image?.Dispose();
                         pbMain.Image = new Bitmap(bmp);
@@ -806,7 +817,8 @@ namespace FbZipToBluesky
                 try
                 {
                     // The card gets its own clone because pbMain's image is disposed when the next
-                    // media is shown.
+                    // media is shown; the card's previous clone is disposed here.
+                    picBlueskyMedia.Image?.Dispose();
                     picBlueskyMedia.Image = (Image)pbMain.Image.Clone();
                     picBlueskyMedia.Visible = true;
                 }
@@ -817,6 +829,7 @@ namespace FbZipToBluesky
             }
             else
             {
+                picBlueskyMedia.Image?.Dispose();
                 picBlueskyMedia.Image = null;
                 picBlueskyMedia.Visible = false;
             }
@@ -861,6 +874,7 @@ namespace FbZipToBluesky
         private void btnPrevPost_Click(object? sender, EventArgs? e)
         {
             if (_posts.Count == 0) return;
+            SaveCurrentSlice();
             // Wraps from the first post to the last; DisplayCurrentPost resets the image index.
             _currentPostIndex = (_currentPostIndex - 1 + _posts.Count) % _posts.Count;
             DisplayCurrentPost(); // resets _currentImageIndex
@@ -869,6 +883,7 @@ namespace FbZipToBluesky
         private void btnNextPost_Click(object? sender, EventArgs? e)
         {
             if (_posts.Count == 0) return;
+            SaveCurrentSlice();
             _currentPostIndex = (_currentPostIndex + 1) % _posts.Count;
             DisplayCurrentPost(); // resets _currentImageIndex
         }
@@ -1276,8 +1291,9 @@ namespace FbZipToBluesky
             this.mainScrollPanel.Controls.Add(this.cmbAssociateExtracted);
             this.mainScrollPanel.Controls.Add(this.lblPostText);
             this.mainScrollPanel.Controls.Add(this.txtPostText);
-            this.mainScrollPanel.Controls.Add(this.pbMain);
+            // The overlay goes first so it lies in front of the picture it names.
             this.mainScrollPanel.Controls.Add(this.lblMainOverlay);
+            this.mainScrollPanel.Controls.Add(this.pbMain);
             this.mainScrollPanel.Controls.Add(this.flowThumbnails);
             this.mainScrollPanel.Controls.Add(this.btnPrevImage);
             this.mainScrollPanel.Controls.Add(this.lblImageCounter);

@@ -147,6 +147,10 @@ namespace FbZipToBluesky
             if (lstAll.SelectedIndex < 0) return;
             string? item = lstAll.Items[lstAll.SelectedIndex]?.ToString();
             if (string.IsNullOrWhiteSpace(item)) return;
+            // The current selection is read before RefreshList drops it, and SelectInitial marks it
+            // again; the removed tag is no longer listed.
+            _initialSelected.Clear();
+            _initialSelected.AddRange(GetSelectedHashtags());
             HashtagManager.Remove(item);
             RefreshList();
             SelectInitial();

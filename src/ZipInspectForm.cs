@@ -86,6 +86,7 @@ namespace FbZipToBluesky
             this.btnCopy.Text = "Copy to clipboard";
             this.btnCopy.Location = new System.Drawing.Point(12, 442);
             this.btnCopy.Size = new System.Drawing.Size(140, 28);
+            this.btnCopy.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             this.btnCopy.Click += new System.EventHandler(this.btnCopy_Click);
 
             this.ClientSize = new System.Drawing.Size(684, 481);

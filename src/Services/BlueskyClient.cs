@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -80,7 +81,7 @@ public class BlueskyClient
         if (!await EnsureSessionAsync())
             return (false, "", "{\"error\":\"Not authenticated. Check handle and app password.\",\"message\":\"session\"}", 401);
         if (!File.Exists(path))
-            return (false, "", $"{{\"error\":\"File not found: {path}\"}}", 404);
+            return (false, "", JsonSerializer.Serialize(new { error = $"File not found: {path}" }), 404);
         byte[] bytes;
         try
         {
@@ -88,9 +89,9 @@ public class BlueskyClient
         }
         catch (Exception ex)
         {
-            // Double quotes are swapped for single quotes so the exception message cannot break
-            // the hand-built JSON string.
-            return (false, "", $"{{\"error\":\"{ex.Message.Replace("\"", "'")}\"}}", 0);
+            // Double quotes are swapped for single quotes, and the serializer escapes the rest of
+            // the message, such as the backslashes of a Windows path.
+            return (false, "", JsonSerializer.Serialize(new { error = ex.Message.Replace("\"", "'") }), 0);
         }
         // Only images are size-checked here, at 1,000,000 bytes (decimal), so a 1,048,576-byte
         // image is refused locally. Videos of any size are sent to the server.
@@ -136,7 +137,7 @@ public class BlueskyClient
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
-            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)
         };
         if (!string.IsNullOrWhiteSpace(blobJson))
         {
@@ -181,7 +182,7 @@ public class BlueskyClient
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
-            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
+            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture)
         };
 
         // Blank or unparseable blob strings are dropped silently. If none survive, the post goes
@@ -241,7 +242,7 @@ public class BlueskyClient
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
-            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ"),
+            ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture),
             ["embed"] = new System.Collections.Generic.Dictionary<string, object>
             {
                 ["$type"] = "app.bsky.embed.video",

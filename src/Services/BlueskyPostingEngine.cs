@@ -84,6 +84,8 @@ public static class BlueskyPostingEngine
         string text = BuildPostText(post);
 
         var blobIds = new List<string>();
+        // The MIME type of each uploaded blob, at the same index as blobIds.
+        var blobMimes = new List<string>();
         if (includedMedia.Count > 0)
         {
             logs.Add($"[INFO] Found {includedMedia.Count} media item(s) to upload.");
@@ -103,24 +105,28 @@ public static class BlueskyPostingEngine
                     }
                     logs.Add("[INFO] Media uploaded: " + path);
                     blobIds.Add(up.Blob);
+                    blobMimes.Add(mime);
                 }
             }
             else
                 logs.Add("[DRY-RUN] Skipping media upload.");
         }
 
+        // When every upload failed nothing is posted, so the post is not published without its
+        // media and a later run can post it whole.
+        if (!dryRun && includedMedia.Count > 0 && blobIds.Count == 0)
+            return (logs, false);
+
         if (!dryRun)
         {
-            // With more than one blob, everything goes through the multi-image path, including
-            // videos, whose blobs would then go into an image embed.
+            // With more than one blob, the images go together in one multi-image post and each
+            // video goes out as a video post of its own, since one post cannot hold both.
             if (blobIds.Count <= 1)
             {
                 if (blobIds.Count == 0)
                 {
                     // Text-only post
                     logs.Add("[INFO] Creating text-only post...");
-                    // Also reached when every upload failed, so a post with only broken media is
-                    // still published as text, although the run is flagged as failed.
                     var createText = await client.CreatePostDetailedAsync(text, null, post.Timestamp);
                     if (!createText.Success)
                     {
@@ -133,9 +139,8 @@ public static class BlueskyPostingEngine
                 }
                 else
                 {
-                    // The type is taken from the first included path, which may not be the media
-                    // that produced blobIds[0] if earlier uploads failed.
-                    string firstMime = GuessMimeType(includedMedia[0]);
+                    // The type is that of the media that produced blobIds[0].
+                    string firstMime = blobMimes[0];
                     if (IsVideoMime(firstMime))
                     {
                         logs.Add("[INFO] Creating video post...");
@@ -171,21 +176,38 @@ public static class BlueskyPostingEngine
             }
             else
             {
-                // Multi-image post
-                logs.Add("[INFO] Creating multi-image post...");
-                var multi = await client.CreateMultiImagePostDetailedAsync(text, blobIds, post.Timestamp);
-                if (!multi.Success)
+                var imageBlobs = blobIds.Where((blob, i) => !IsVideoMime(blobMimes[i])).ToList();
+                foreach (var videoBlob in blobIds.Where((blob, i) => IsVideoMime(blobMimes[i])))
                 {
-                    logs.Add($"[ERROR] Failed to create multi-image post (HTTP {multi.StatusCode})");
-                    logs.Add("[DEBUG] Request: " + multi.RequestJson);
-                    logs.Add("[DEBUG] Response: " + multi.ResponseText);
-                    hasError = true;
+                    logs.Add("[INFO] Creating video post...");
+                    var video = await client.CreateVideoPostDetailedAsync(text, videoBlob, post.Timestamp);
+                    if (!video.Success)
+                    {
+                        logs.Add($"[ERROR] Failed to create video post (HTTP {video.StatusCode})");
+                        logs.Add("[DEBUG] Response: " + video.ResponseText);
+                        hasError = true;
+                    }
+                    else
+                        logs.Add("[INFO] Video post created successfully.");
                 }
-                else
+                // Multi-image post
+                if (imageBlobs.Count > 0)
                 {
-                    logs.Add("[INFO] Multi-image post created successfully.");
-                    logs.Add("[DEBUG] Request: " + multi.RequestJson);
-                    logs.Add("[DEBUG] Response: " + multi.ResponseText);
+                    logs.Add("[INFO] Creating multi-image post...");
+                    var multi = await client.CreateMultiImagePostDetailedAsync(text, imageBlobs, post.Timestamp);
+                    if (!multi.Success)
+                    {
+                        logs.Add($"[ERROR] Failed to create multi-image post (HTTP {multi.StatusCode})");
+                        logs.Add("[DEBUG] Request: " + multi.RequestJson);
+                        logs.Add("[DEBUG] Response: " + multi.ResponseText);
+                        hasError = true;
+                    }
+                    else
+                    {
+                        logs.Add("[INFO] Multi-image post created successfully.");
+                        logs.Add("[DEBUG] Request: " + multi.RequestJson);
+                        logs.Add("[DEBUG] Response: " + multi.ResponseText);
+                    }
                 }
             }
         }

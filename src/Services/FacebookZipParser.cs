@@ -445,11 +445,10 @@ namespace FbZipToBluesky.Services
                 var extractedFiles = Directory.Exists(tempRoot)
                     ? Directory.GetFiles(tempRoot).ToList()
                     : new List<string>();
-                // ToDictionary throws on duplicate keys. Extraction renames clashing files with a
-                // _N suffix, but two distinct names can still normalize to the same key (for
-                // example after spaces become underscores or other characters are stripped), and
-                // that would abort the parse.
-                var extractedIndex = extractedFiles.ToDictionary(p => NormalizeFileName(Path.GetFileName(p)), p => p);
+                // Extraction renames clashing files with a _N suffix, but two distinct names can
+                // still normalize to the same key (for example after spaces become underscores or
+                // other characters are stripped); the first such file keeps the key.
+                var extractedIndex = extractedFiles.GroupBy(p => NormalizeFileName(Path.GetFileName(p))).ToDictionary(g => g.Key, g => g.First());
                 result.ExtractedMediaFolder = tempRoot;
                 result.ExtractedFiles = extractedFiles.Select(p => Path.GetFileName(p)).ToList();
                 result.MediaMatchLog.Add($"Extracted {result.ExtractedFiles.Count} files to {tempRoot}");
@@ -610,8 +609,8 @@ namespace FbZipToBluesky.Services
                 ? Directory.GetFiles(tempRoot).ToList()
                 : new List<string>();
             // Same duplicate-key rule as the single-ZIP path: files from every archive share one
-            // folder and one index, so normalized-name clashes across ZIPs throw here.
-            var extractedIndex = extractedFiles.ToDictionary(p => NormalizeFileName(Path.GetFileName(p)), p => p);
+            // folder and one index, and the first file keeps a normalized name that clashes.
+            var extractedIndex = extractedFiles.GroupBy(p => NormalizeFileName(Path.GetFileName(p))).ToDictionary(g => g.Key, g => g.First());
             result.ExtractedMediaFolder = tempRoot;
             result.ExtractedFiles = extractedFiles.Select(p => Path.GetFileName(p)).ToList();
             result.MediaMatchLog.Add($"Extracted {result.ExtractedFiles.Count} media files from {zipPaths.Count} ZIP(s)");
@@ -1716,12 +1715,12 @@ namespace FbZipToBluesky.Services
 
             // 1) numeric token match (long numeric substring likely consistent across export)
             var numericToken = ExtractLongestNumericToken(candidate);
-            if (!string.IsNullOrEmpty(numericToken))
+            if (!string.IsNullOrEmpty(numericToken) && !extractedIndex.ContainsKey(normalized))
             {
                 // Dictionary enumeration order is unspecified, so when several extracted names
-                // contain the same 6+ digit token the file chosen here is arbitrary. This step
-                // runs before the exact match, so a token hit wins even when an exact filename
-                // exists.
+                // contain the same 6+ digit token the file chosen here is arbitrary. A file with
+                // the exact name is left to the exact match below, so photos named by date, which
+                // share such a token, each find their own file.
                 var match = extractedIndex.FirstOrDefault(kv => kv.Key.Contains(numericToken));
                 if (!string.IsNullOrEmpty(match.Key))
                 {

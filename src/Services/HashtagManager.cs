@@ -17,6 +17,9 @@ namespace FbZipToBluesky.Services
 
         public static List<string> All { get; private set; } = new List<string>();
 
+        /// <summary>True while the file exists but could not be read, so Save must not overwrite it.</summary>
+        private static bool _fileUnreadable;
+
         static HashtagManager()
         {
             Load();
@@ -40,6 +43,7 @@ namespace FbZipToBluesky.Services
 
         public static void Load()
         {
+            _fileUnreadable = false;
             try
             {
                 string fullPath = PathFile;
@@ -64,15 +68,30 @@ namespace FbZipToBluesky.Services
             {
                 // si falla, arrancamos limpio
                 All = new List<string>();
+                _fileUnreadable = true;
             }
         }
 
         /// <summary>
         /// Rewrites All in normalized, deduplicated, sorted form before writing, so the file and
         /// the in-memory list stay identical. File errors are not caught here and reach the caller.
+        /// A file that could not be read is read again first and its tags kept; while it still
+        /// cannot be read, it is left as it is.
         /// </summary>
         public static void Save()
         {
+            if (_fileUnreadable)
+            {
+                var pending = All;
+                Load();
+                if (_fileUnreadable)
+                {
+                    All = pending;
+                    return;
+                }
+                All.AddRange(pending);
+            }
+
             // Normalizar + unique + orden
             All = All
                 .Select(Normalize)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using FbZipToBluesky.Localization;
@@ -142,9 +143,30 @@ namespace FbZipToBluesky.Tests
             {
                 picker.Show();
                 Assert.Equal(new[] { "#travel" }, picker.GetSelectedHashtags());
+                // Added tags join the selection; removing the first selected one keeps the others.
+                foreach (var tag in new[] { "alps", "sea" })
+                {
+                    Field<TextBox>(picker, "txtNew").Text = tag;
+                    Click(picker, "btnAdd");
+                }
+                Click(picker, "btnRemoveFromList");
+                Assert.Equal(new[] { "#sea", "#travel" }, picker.GetSelectedHashtags());
             }
             HashtagManager.Remove("#travel");
+            HashtagManager.Remove("#sea");
             Assert.DoesNotContain("#travel", HashtagManager.All);
+
+            // A tag file that cannot be read is left as it is, and its tags are kept once it can be.
+            string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "hashtags.json");
+            File.WriteAllText(file, "[ \"#kept\",");
+            HashtagManager.Load();
+            HashtagManager.Add("#new");
+            Assert.Equal("[ \"#kept\",", File.ReadAllText(file));
+            File.WriteAllText(file, "[ \"#kept\" ]");
+            HashtagManager.Add("#other");
+            Assert.Equal(new[] { "#kept", "#new", "#other" }, HashtagManager.All);
+            foreach (var tag in HashtagManager.All.ToList())
+                HashtagManager.Remove(tag);
         }
 
         [Fact]
@@ -183,9 +205,18 @@ namespace FbZipToBluesky.Tests
 
             Field<CheckBox>(preview, "chkIncludePost").Checked = false;
             Assert.False(post.IncludePostInUpload);
+            Field<TextBox>(preview, "txtPostText").Text = "Sunset walk, edited";
             Click(preview, "btnPrevPost");
             Assert.Equal("3/3", Field<Label>(preview, "lblPostCounter").Text);
             Assert.Equal("Just words", preview.FinalText);
+            Assert.Equal("Sunset walk, edited", post.PerMediaText![0]);
+
+            // A video's thumbnail is filled by its file name label, and a click there shows the video.
+            using var mixed = new FormPreview(new ParsedPost { ImagePaths = { post.ImagePaths[0] }, VideoPaths = { posts[1].VideoPaths[0] } });
+            mixed.Show();
+            var videoLabel = Field<FlowLayoutPanel>(mixed, "flowThumbnails").Controls[1].Controls[0].Controls[0];
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(videoLabel, new object[] { EventArgs.Empty });
+            Assert.Equal("2/2", Field<Label>(mixed, "lblImageCounter").Text);
         }
 
         [Fact]
@@ -195,6 +226,7 @@ namespace FbZipToBluesky.Tests
             var posts = Posts();
             using var batch = new BatchReviewForm(main, posts);
             batch.Show();
+            Assert.True(Field<Panel>(batch, "pnlListHost").Bottom <= Field<Panel>(batch, "pnlBatchActions").Top);
 
             Click(batch, "btnDeselectAll");
             Assert.All(posts, p => Assert.False(p.IncludePostInUpload));

@@ -27,6 +27,13 @@ namespace FbZipToBluesky.Tests
                { ""uri"": ""media/posts/202311/sun_b.png"", ""creation_timestamp"": 1700000000 } ] }
 ]";
 
+        private const string DatedPostsJson = @"[
+  { ""timestamp"": 1700000000, ""data"": [ { ""post"": ""Morning"" } ],
+    ""attachments"": [ { ""data"": [ { ""media"": { ""uri"": ""your_facebook_activity/posts/media/Day_1/IMG_20231105_080000.png"" } } ] } ] },
+  { ""timestamp"": 1700003600, ""data"": [ { ""post"": ""Evening"" } ],
+    ""attachments"": [ { ""data"": [ { ""media"": { ""uri"": ""your_facebook_activity/posts/media/Day_1/IMG_20231105_200000.png"" } } ] } ] }
+]";
+
         private string FacebookZip()
         {
             // Archive order puts the second post's photo first, so a sequential fallback would swap them.
@@ -44,7 +51,8 @@ namespace FbZipToBluesky.Tests
         [Fact]
         public void FacebookZip_GivesEachPostItsOwnTextAndPhoto()
         {
-            var result = new FacebookZipParser().Parse(FacebookZip());
+            string facebookZip = FacebookZip();
+            var result = new FacebookZipParser().Parse(facebookZip);
 
             Assert.Contains("Detected Facebook JSON inside ZIP.", result.MediaMatchLog);
             var posts = result.AllPosts;
@@ -58,6 +66,20 @@ namespace FbZipToBluesky.Tests
             Assert.Equal("Alex Example shared a memory.", posts[2].OriginalText);
             Assert.Empty(posts[2].ImagePaths);
             Assert.Equal(2, result.Albums.Count);
+
+            // Photos named by date share a long digit run, and "Beach Day.png" and "beach_day.png"
+            // normalise alike: each post still gets its own photo, from one ZIP or several.
+            string dated = Zip("dated.zip",
+                ("your_facebook_activity/posts/media/Day_1/IMG_20231105_200000.png", Png("evening.png", Color.Blue)),
+                ("your_facebook_activity/posts/media/Day_1/IMG_20231105_080000.png", Png("morning.png", Color.Red)),
+                ("your_facebook_activity/posts/media/Day_1/Beach Day.png", Png("beach.png", Color.Green)),
+                ("your_facebook_activity/posts/media/Day_2/beach_day.png", Png("beach2.png", Color.Green)),
+                ("your_facebook_activity/posts/your_posts_1.json", DatedPostsJson));
+            foreach (var parsed in new[] { new FacebookZipParser().Parse(dated), new FacebookZipParser().ParseMultiple(new[] { dated, facebookZip }) })
+            {
+                Assert.Equal("IMG_20231105_080000.png", Path.GetFileName(parsed.AllPosts.Single(p => p.OriginalText == "Morning").ImagePaths.Single()));
+                Assert.Equal("IMG_20231105_200000.png", Path.GetFileName(parsed.AllPosts.Single(p => p.OriginalText == "Evening").ImagePaths.Single()));
+            }
         }
 
         [Fact]
@@ -111,6 +133,9 @@ namespace FbZipToBluesky.Tests
             Assert.Contains("export/notes/readme.txt", report);
             Assert.Contains("No known posts file found", report);
             Assert.Equal("ZIP structure — other.zip", form.Text);
+            // Enlarging the dialog grows the report and keeps the copy button below it.
+            form.Height += 200;
+            Assert.True(Field<Button>(form, "btnCopy").Top >= Field<TextBox>(form, "txtReport").Bottom);
         }
     }
 }

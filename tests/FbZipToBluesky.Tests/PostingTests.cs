@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -34,17 +35,29 @@ namespace FbZipToBluesky.Tests
             string video = FileOf("clip.mp4", "not really a video, but bytes all the same");
             var posts = new[]
             {
-                new ParsedPost { OriginalText = "Hello", AppliedHashtags = new List<string> { "travel", "#sea" } },
+                new ParsedPost { OriginalText = "Hello", AppliedHashtags = new List<string> { "travel", "#sea" }, Timestamp = new DateTime(2024, 5, 1, 12, 0, 0, DateTimeKind.Utc) },
                 new ParsedPost { OriginalText = "One photo", ImagePaths = { red } },
                 new ParsedPost { OriginalText = "Two photos", ImagePaths = { red, blue } },
                 new ParsedPost { OriginalText = "A clip", VideoPaths = { video } },
+                new ParsedPost { OriginalText = "Photo and clip", ImagePaths = { red }, VideoPaths = { video } },
             };
-            foreach (var post in posts)
-                Assert.True((await BlueskyPostingEngine.PostAsync(post, client, dryRun: false)).success);
+            // A calendar other than the Gregorian one must not change the record's date.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                foreach (var post in posts)
+                    Assert.True((await BlueskyPostingEngine.PostAsync(post, client, dryRun: false)).success);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             var records = Records(stub);
-            Assert.Equal(4, records.Count);
+            Assert.Equal(6, records.Count);
             Assert.Equal("Hello" + Environment.NewLine + Environment.NewLine + "#travel #sea", records[0].GetProperty("text").GetString());
+            Assert.Equal("2024-05-01T12:00:00.000Z", records[0].GetProperty("createdAt").GetString());
             Assert.False(records[0].TryGetProperty("embed", out _));
             Assert.Equal(new[] { Link(red) }, EmbeddedImageLinks(records[1]));
             Assert.Equal(new[] { Link(red), Link(blue) }, EmbeddedImageLinks(records[2]));
@@ -52,6 +65,9 @@ namespace FbZipToBluesky.Tests
             Assert.Equal("app.bsky.embed.video", videoEmbed.GetProperty("$type").GetString());
             Assert.Equal("video/mp4", videoEmbed.GetProperty("video").GetProperty("mimeType").GetString());
             Assert.Equal(Link(video), videoEmbed.GetProperty("video").GetProperty("ref").GetProperty("$link").GetString());
+            // A photo beside a video: the video goes out as a video post and the photo as an image post.
+            Assert.Equal(Link(video), records[4].GetProperty("embed").GetProperty("video").GetProperty("ref").GetProperty("$link").GetString());
+            Assert.Equal(new[] { Link(red) }, EmbeddedImageLinks(records[5]));
         }
 
         [Fact]
@@ -87,6 +103,9 @@ namespace FbZipToBluesky.Tests
                 new ParsedPost { OriginalText = "Hi", ImagePaths = { Png("a.png", Color.Red) } }, new BlueskyClient(SettingsManager.Current), dryRun: false);
             Assert.False(success);
             Assert.Contains(logs, l => l.StartsWith("[ERROR] Failed to upload media:") && l.EndsWith("(HTTP 401)"));
+            (logs, success) = await BlueskyPostingEngine.PostAsync(
+                new ParsedPost { OriginalText = "Hi" }, new BlueskyClient(SettingsManager.Current), dryRun: false);
+            Assert.False(success);
             Assert.Contains("[ERROR] Failed to create post (HTTP 401)", logs);
 
             SettingsManager.Current.BlueskyAppPassword = AppPassword;
