@@ -502,7 +502,7 @@ namespace FbZipToBluesky.Services
 
                     result.AllPosts = posts;
                     // Posts with a null album name group together under a null key.
-                    var albums2 = posts.GroupBy(p => p.AlbumName)
+                    result.Albums = posts.GroupBy(p => p.AlbumName)
                         .Select(g =>
                         {
                             // OrderBy is stable, so posts with equal timestamps keep parse order,
@@ -513,7 +513,6 @@ namespace FbZipToBluesky.Services
                         })
                         .OrderBy(a => a.Timestamp)
                         .ToList();
-                    result.Albums = albums2;
                     result.MediaMatchLog.Add($"Parsed {result.AllPosts.Count} posts; grouped into {result.Albums.Count} albums");
                     return result;
                 }
@@ -559,7 +558,7 @@ namespace FbZipToBluesky.Services
                     }
 
                     result.AllPosts = posts;
-                    var albums2 = posts.GroupBy(p => p.AlbumName)
+                    result.Albums = posts.GroupBy(p => p.AlbumName)
                         .Select(g =>
                         {
                             var list = g.OrderBy(p => p.Timestamp).ToList();
@@ -568,7 +567,6 @@ namespace FbZipToBluesky.Services
                         })
                         .OrderBy(a => a.Timestamp)
                         .ToList();
-                    result.Albums = albums2;
                     result.MediaMatchLog.Add($"Parsed {result.AllPosts.Count} posts; grouped into {result.Albums.Count} albums");
                     return result;
                 }
@@ -615,17 +613,17 @@ namespace FbZipToBluesky.Services
             result.ExtractedFiles = extractedFiles.Select(p => Path.GetFileName(p)).ToList();
             result.MediaMatchLog.Add($"Extracted {result.ExtractedFiles.Count} media files from {zipPaths.Count} ZIP(s)");
 
-            var allEntryStreams = new List<(string Json, bool WasFacebookJson, string EntryPath)>();
+            var postsFileTexts = new List<(string Text, bool IsJson, string EntryPath)>();
             // Each archive is reopened for the posts pass, after all media is extracted, so the
             // index covers media from every ZIP before matching.
             foreach (var zipPath in zipPaths)
             {
                 if (!File.Exists(zipPath)) continue;
                 using var zip = ZipFile.OpenRead(zipPath);
-                var scopes2 = DiscoverAllArchiveScopePrefixes(zip);
+                var scopes = DiscoverAllArchiveScopePrefixes(zip);
                 // Scopes are computed again, and with the same entries they give the same result
                 // as the media pass.
-                foreach (var (entry, isFacebookJsonFile) in GetPostsEntriesFromArchive(zip, scopes2))
+                foreach (var (entry, isJsonFile) in GetPostsEntriesFromArchive(zip, scopes))
                 {
                     try
                     {
@@ -633,26 +631,26 @@ namespace FbZipToBluesky.Services
                         using var sr = new StreamReader(stream);
                         var raw = sr.ReadToEnd();
                         if (string.IsNullOrWhiteSpace(raw)) continue;
-                        allEntryStreams.Add((raw, isFacebookJsonFile, entry.FullName));
+                        postsFileTexts.Add((raw, isJsonFile, entry.FullName));
                     }
                     catch { }
                 }
             }
 
             // Prefer JSON posts files over HTML ones; preserve a stable merge order.
-            var orderedEntries = allEntryStreams
-                .OrderByDescending(x => x.WasFacebookJson)
-                .ThenBy(x => x.WasFacebookJson ? 0 : 1)
+            var orderedEntries = postsFileTexts
+                .OrderByDescending(x => x.IsJson)
+                .ThenBy(x => x.IsJson ? 0 : 1)
                 .ToList();
 
-            bool anyFb = orderedEntries.Any(x => x.WasFacebookJson);
+            bool anyJson = orderedEntries.Any(x => x.IsJson);
             var posts = new List<ParsedPost>();
             int idx = 0;
             // If any ZIP supplies JSON, HTML entries from every ZIP are ignored; formats are never
             // mixed.
-            if (anyFb)
+            if (anyJson)
             {
-                foreach (var (json, _, _) in orderedEntries.Where(x => x.WasFacebookJson))
+                foreach (var (json, _, _) in orderedEntries.Where(x => x.IsJson))
                 {
                     foreach (var p in IsInstagramJsonContent(json)
                                  ? ParseInstagramPostsFromJson(json, extractedIndex, tempRoot, result.MediaMatchLog)
@@ -665,7 +663,7 @@ namespace FbZipToBluesky.Services
             }
             else
             {
-                foreach (var (html, _, pathForInstaHint) in orderedEntries.Where(x => !x.WasFacebookJson))
+                foreach (var (html, _, pathForInstaHint) in orderedEntries.Where(x => !x.IsJson))
                 {
                     var instaHtml = IsInstagramPostsArchivePath(pathForInstaHint);
                     foreach (var p in instaHtml
@@ -713,7 +711,7 @@ namespace FbZipToBluesky.Services
             }
 
             result.AllPosts = posts;
-            var albums2 = posts.GroupBy(p => p.AlbumName)
+            result.Albums = posts.GroupBy(p => p.AlbumName)
                 .Select(g =>
                 {
                     var list = g.OrderBy(p => p.Timestamp).ToList();
@@ -722,7 +720,6 @@ namespace FbZipToBluesky.Services
                 })
                 .OrderBy(a => a.Timestamp)
                 .ToList();
-            result.Albums = albums2;
             result.MediaMatchLog.Add($"Parsed {result.AllPosts.Count} posts from {zipPaths.Count} ZIP(s); grouped into {result.Albums.Count} albums");
             return result;
         }
@@ -741,20 +738,20 @@ namespace FbZipToBluesky.Services
             var json = File.ReadAllText(jsonPath);
             // The media folder is used in place; nothing is copied and ExtractedMediaFolder points
             // at the caller's folder.
-            var tempRoot = Path.GetFullPath(mediaFolder);
-            var extractedIndex = BuildExtractedIndexFromFolder(tempRoot);
+            var mediaRoot = Path.GetFullPath(mediaFolder);
+            var extractedIndex = BuildExtractedIndexFromFolder(mediaRoot);
             // Recursive listing, unlike the flat temp folder in the ZIP paths, so sequential
             // mapping can draw on files in subfolders.
-            var extractedFiles = Directory.Exists(tempRoot)
-                ? Directory.GetFiles(tempRoot, "*", SearchOption.AllDirectories).ToList()
+            var extractedFiles = Directory.Exists(mediaRoot)
+                ? Directory.GetFiles(mediaRoot, "*", SearchOption.AllDirectories).ToList()
                 : new List<string>();
-            result.ExtractedMediaFolder = tempRoot;
+            result.ExtractedMediaFolder = mediaRoot;
             result.ExtractedFiles = extractedFiles.Select(p => Path.GetFileName(p)).ToList();
-            result.MediaMatchLog.Add($"Indexed {extractedFiles.Count} files under {tempRoot}");
+            result.MediaMatchLog.Add($"Indexed {extractedFiles.Count} files under {mediaRoot}");
 
             var posts = kind == ArchiveJsonKind.FacebookPosts
                 ? ParsePostsFromJson(json, extractedIndex, result.MediaMatchLog)
-                : ParseInstagramPostsFromJson(json, extractedIndex, tempRoot, result.MediaMatchLog);
+                : ParseInstagramPostsFromJson(json, extractedIndex, mediaRoot, result.MediaMatchLog);
             if (posts.Count == 0)
                 throw new Exception(kind == ArchiveJsonKind.FacebookPosts
                     ? "No posts found in JSON. Use a Facebook export posts file (root array or { \"posts\": [...] })."
@@ -791,7 +788,7 @@ namespace FbZipToBluesky.Services
             }
 
             result.AllPosts = posts;
-            var albums2 = posts.GroupBy(p => p.AlbumName)
+            result.Albums = posts.GroupBy(p => p.AlbumName)
                 .Select(g =>
                 {
                     var list = g.OrderBy(p => p.Timestamp).ToList();
@@ -800,7 +797,6 @@ namespace FbZipToBluesky.Services
                 })
                 .OrderBy(a => a.Timestamp)
                 .ToList();
-            result.Albums = albums2;
             result.MediaMatchLog.Add($"Parsed {result.AllPosts.Count} posts from JSON; grouped into {result.Albums.Count} albums");
             return result;
         }
@@ -1286,7 +1282,7 @@ namespace FbZipToBluesky.Services
         /// Collects JSON/HTML entries to merge. If a file is under a detected …/posts/ folder, only those paths are used
         /// (avoids old HTML elsewhere in the ZIP). Otherwise all candidate files anywhere in the archive are used (diagnostic mode).
         /// </summary>
-        private static List<(ZipArchiveEntry entry, bool isFacebookJsonFile)> GetPostsEntriesFromArchive(
+        private static List<(ZipArchiveEntry entry, bool isJsonFile)> GetPostsEntriesFromArchive(
             ZipArchive zip,
             IReadOnlyList<string> scopePrefixes)
         {
@@ -1416,9 +1412,9 @@ namespace FbZipToBluesky.Services
         private static List<ParsedPost> ParsePostsFromHtml(string html, Dictionary<string, string> extractedIndex, List<string> log)
         {
             var posts = new List<ParsedPost>();
-            var posBlocks = SplitHtmlIntoPostBlocks(html);
+            var postBlocks = SplitHtmlIntoPostBlocks(html);
             int idx = 0;
-            foreach (var block in posBlocks)
+            foreach (var block in postBlocks)
             {
                 var pm = new ParsedPost();
                 pm.OriginalText = StripHtmlForPreview(block);
@@ -1774,11 +1770,11 @@ namespace FbZipToBluesky.Services
             if (string.IsNullOrWhiteSpace(s)) return string.Empty;
             // Only runs of six or more digits count, so short counters such as IMG_0042 never form
             // a token. On equal length the first run wins.
-            var m = Regex.Matches(s, @"\d{6,}");
+            var matches = Regex.Matches(s, @"\d{6,}");
             string best = "";
-            foreach (Match mm in m)
+            foreach (Match m in matches)
             {
-                if (mm.Value.Length > best.Length) best = mm.Value;
+                if (m.Value.Length > best.Length) best = m.Value;
             }
             return best;
         }
@@ -2081,7 +2077,7 @@ namespace FbZipToBluesky.Services
                                 // decoded, trimmed one, so a later candidate is measured against
                                 // the stored, possibly shorter, value.
                                 if (s.Length > best.Length)
-                                    best = (DecodeFacebookApostrophe(s).Trim());
+                                    best = DecodeFacebookApostrophe(s).Trim();
                             }
                         }
                         break;
