@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net.Http;
@@ -133,7 +134,7 @@ public class BlueskyClient
     {
         if (!await EnsureSessionAsync())
             return (false, "", "{\"error\":\"Not authenticated.\"}", 401);
-        var record = new System.Collections.Generic.Dictionary<string, object>
+        var record = new Dictionary<string, object>
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
@@ -144,10 +145,10 @@ public class BlueskyClient
             // Unlike the multi-image path, a malformed blob string throws here instead of being
             // skipped.
             var blobEl = JsonSerializer.Deserialize<JsonElement>(blobJson);
-            record["embed"] = new System.Collections.Generic.Dictionary<string, object>
+            record["embed"] = new Dictionary<string, object>
             {
                 ["$type"] = "app.bsky.embed.images",
-                ["images"] = new[] { new System.Collections.Generic.Dictionary<string, object>
+                ["images"] = new[] { new Dictionary<string, object>
                 {
                     // Alt text is always empty.
                     ["alt"] = "",
@@ -156,7 +157,7 @@ public class BlueskyClient
             };
         }
 
-        var body = new System.Collections.Generic.Dictionary<string, object>
+        var body = new Dictionary<string, object>
         {
             ["repo"] = _did,
             ["collection"] = "app.bsky.feed.post",
@@ -173,12 +174,12 @@ public class BlueskyClient
 
     /// <summary>Create post with multiple images (app.bsky.embed.images).</summary>
     public async Task<(bool Success, string RequestJson, string ResponseText, int StatusCode)> CreateMultiImagePostDetailedAsync(
-        string text, System.Collections.Generic.List<string> blobs, DateTime timestamp)
+        string text, List<string> blobs, DateTime timestamp)
     {
         if (!await EnsureSessionAsync())
             return (false, "", "{\"error\":\"Not authenticated.\"}", 401);
 
-        var record = new System.Collections.Generic.Dictionary<string, object>
+        var record = new Dictionary<string, object>
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
@@ -189,14 +190,14 @@ public class BlueskyClient
         // out as text only instead of failing, and no image count limit is applied here.
         if (blobs != null && blobs.Count > 0)
         {
-            var images = new System.Collections.Generic.List<object>();
+            var images = new List<object>();
             foreach (var blob in blobs)
             {
                 if (string.IsNullOrWhiteSpace(blob)) continue;
                 try
                 {
                     var blobEl = JsonSerializer.Deserialize<JsonElement>(blob);
-                    images.Add(new System.Collections.Generic.Dictionary<string, object>
+                    images.Add(new Dictionary<string, object>
                     {
                         ["alt"] = "",
                         ["image"] = blobEl
@@ -206,7 +207,7 @@ public class BlueskyClient
             }
             if (images.Count > 0)
             {
-                record["embed"] = new System.Collections.Generic.Dictionary<string, object>
+                record["embed"] = new Dictionary<string, object>
                 {
                     ["$type"] = "app.bsky.embed.images",
                     ["images"] = images
@@ -214,7 +215,7 @@ public class BlueskyClient
             }
         }
 
-        var body = new System.Collections.Generic.Dictionary<string, object>
+        var body = new Dictionary<string, object>
         {
             ["repo"] = _did,
             ["collection"] = "app.bsky.feed.post",
@@ -238,20 +239,20 @@ public class BlueskyClient
         // Unlike the image path, an empty or invalid blobJson throws here because the video embed
         // is unconditional.
         var blobEl = JsonSerializer.Deserialize<JsonElement>(blobJson);
-        var record = new System.Collections.Generic.Dictionary<string, object>
+        var record = new Dictionary<string, object>
         {
             ["$type"] = "app.bsky.feed.post",
             ["text"] = text ?? "",
             ["createdAt"] = timestamp.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", CultureInfo.InvariantCulture),
-            ["embed"] = new System.Collections.Generic.Dictionary<string, object>
+            ["embed"] = new Dictionary<string, object>
             {
                 ["$type"] = "app.bsky.embed.video",
                 ["video"] = blobEl,
-                ["aspectRatio"] = new System.Collections.Generic.Dictionary<string, object> { ["width"] = width, ["height"] = height }
+                ["aspectRatio"] = new Dictionary<string, object> { ["width"] = width, ["height"] = height }
             }
         };
 
-        var body = new System.Collections.Generic.Dictionary<string, object>
+        var body = new Dictionary<string, object>
         {
             ["repo"] = _did,
             ["collection"] = "app.bsky.feed.post",
