@@ -211,10 +211,10 @@ namespace FbZipToBluesky
             // Media order is images first, then videos. Thumbnail Tags, _currentImageIndex and
             // every PerMedia list index into this combined order, and the navigation handlers
             // rebuild it with the same Concat.
-            var media = p.ImagePaths ?? new List<string>();
+            var images = p.ImagePaths ?? new List<string>();
             var videos = p.VideoPaths ?? new List<string>();
             var all = new List<string>();
-            all.AddRange(media);
+            all.AddRange(images);
             all.AddRange(videos);
 
             // A default (unset) timestamp shows the current time instead.
@@ -411,22 +411,22 @@ namespace FbZipToBluesky
                 var idxThumb = i;
                 cmb.SelectedIndexChanged += (s, ev) =>
                 {
-                    var p2 = CurrentPost;
-                    if (p2 == null) return;
+                    var post = CurrentPost;
+                    if (post == null) return;
                     // The per-media lists may be null or resized here, so they are ensured before
                     // the index is written.
-                    EnsurePerMediaEdits(p2, (p2.ImagePaths?.Count ?? 0) + (p2.VideoPaths?.Count ?? 0));
+                    EnsurePerMediaEdits(post, (post.ImagePaths?.Count ?? 0) + (post.VideoPaths?.Count ?? 0));
 
                     var pick = ((ComboBox)s).SelectedIndex - 1; // -1 = None, 0+ = index in ExtractedTexts
-                    if (p2.PerMediaExtractedTextIndex != null && idxThumb < p2.PerMediaExtractedTextIndex.Count)
-                        p2.PerMediaExtractedTextIndex[idxThumb] = pick;
-                    if (p2.PerMediaText != null && idxThumb < p2.PerMediaText.Count && p2.ExtractedTexts != null)
-                        p2.PerMediaText[idxThumb] = (pick >= 0 && pick < p2.ExtractedTexts.Count) ? (p2.ExtractedTexts[pick] ?? "") : "";
+                    if (post.PerMediaExtractedTextIndex != null && idxThumb < post.PerMediaExtractedTextIndex.Count)
+                        post.PerMediaExtractedTextIndex[idxThumb] = pick;
+                    if (post.PerMediaText != null && idxThumb < post.PerMediaText.Count && post.ExtractedTexts != null)
+                        post.PerMediaText[idxThumb] = (pick >= 0 && pick < post.ExtractedTexts.Count) ? (post.ExtractedTexts[pick] ?? "") : "";
 
                     // The form is reloaded only when the changed thumbnail is the slice being
                     // shown.
                     if (_currentImageIndex == idxThumb)
-                        LoadSliceIntoForm(p2, _currentImageIndex);
+                        LoadSliceIntoForm(post, _currentImageIndex);
                 };
 
                 itemPanel.Controls.Add(cmb);
@@ -776,8 +776,7 @@ namespace FbZipToBluesky
             {
                 pbMain.Image?.Dispose();
                 pbMain.Image = null;
-                using (var g = pbMain.CreateGraphics())
-                    pbMain.Refresh();
+                pbMain.Refresh();
                 lblMainOverlay.Text = Path.GetFileName(path);
                 lblMainOverlay.Visible = true;
             }
@@ -1166,7 +1165,7 @@ namespace FbZipToBluesky
             this.btnPrevImage.Location = new Point(600, 618);
             this.btnPrevImage.Size = new Size(100, 32);
             this.btnPrevImage.Text = "Prev Image";
-            this.btnPrevImage.Click += btnPrevImage_Click!;
+            this.btnPrevImage.Click += btnPrevImage_Click;
 
             this.lblImageCounter.Location = new Point(708, 622);
             this.lblImageCounter.Size = new Size(72, 24);
@@ -1176,12 +1175,12 @@ namespace FbZipToBluesky
             this.btnNextImage.Location = new Point(788, 618);
             this.btnNextImage.Size = new Size(100, 32);
             this.btnNextImage.Text = "Next Image";
-            this.btnNextImage.Click += btnNextImage_Click!;
+            this.btnNextImage.Click += btnNextImage_Click;
 
             this.btnPrevPost.Location = new Point(600, 662);
             this.btnPrevPost.Size = new Size(100, 32);
             this.btnPrevPost.Text = "Prev Post";
-            this.btnPrevPost.Click += btnPrevPost_Click!;
+            this.btnPrevPost.Click += btnPrevPost_Click;
 
             this.lblPostCounter.Location = new Point(708, 666);
             this.lblPostCounter.Size = new Size(72, 24);
@@ -1191,31 +1190,31 @@ namespace FbZipToBluesky
             this.btnNextPost.Location = new Point(788, 662);
             this.btnNextPost.Size = new Size(100, 32);
             this.btnNextPost.Text = "Next Post";
-            this.btnNextPost.Click += btnNextPost_Click!;
+            this.btnNextPost.Click += btnNextPost_Click;
 
             this.chkIncludePost.AutoSize = true;
             this.chkIncludePost.Location = new Point(600, 708);
             this.chkIncludePost.Size = new Size(320, 26);
             this.chkIncludePost.Text = "Include this post when posting";
             this.chkIncludePost.Checked = true;
-            this.chkIncludePost.CheckedChanged += chkIncludePost_CheckedChanged!;
+            this.chkIncludePost.CheckedChanged += chkIncludePost_CheckedChanged;
 
             this.btnPost.Location = new Point(600, 748);
             this.btnPost.Size = new Size(180, 36);
             this.btnPost.Text = "Post to Bluesky";
-            this.btnPost.Click += btnPost_Click!;
+            this.btnPost.Click += btnPost_Click;
 
             this.btnCancel.Location = new Point(788, 748);
             this.btnCancel.Size = new Size(100, 36);
             this.btnCancel.Text = "Skip";
-            this.btnCancel.Click += btnCancel_Click!;
+            this.btnCancel.Click += btnCancel_Click;
 
 
             // Post selector ComboBox
             this.cmbPostSelector.Location = new Point(16, 476);
             this.cmbPostSelector.Size = new Size(200, 28);
             this.cmbPostSelector.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.cmbPostSelector.SelectedIndexChanged += cmbPostSelector_SelectedIndexChanged!;
+            this.cmbPostSelector.SelectedIndexChanged += cmbPostSelector_SelectedIndexChanged;
 
             // Bluesky list display
             this.lblBlueskyList.AutoSize = true;
@@ -1229,7 +1228,7 @@ namespace FbZipToBluesky
             this.btnPickBlueskyList.Location = new Point(328, 712);
             this.btnPickBlueskyList.Size = new Size(100, 28);
             this.btnPickBlueskyList.Text = "Feed...";
-            this.btnPickBlueskyList.Click += btnPickBlueskyList_Click!;
+            this.btnPickBlueskyList.Click += btnPickBlueskyList_Click;
 
             this.lblAlbumMode.Location = new Point(328, 600);
             this.cmbAlbumMode.Location = new Point(328, 624);
@@ -1260,7 +1259,7 @@ namespace FbZipToBluesky
             this.btnPickHashtags.Location = new Point(16, 554);
             this.btnPickHashtags.Size = new Size(100, 28);
             this.btnPickHashtags.Text = "Hashtags...";
-            this.btnPickHashtags.Click += btnPickHashtags_Click!;
+            this.btnPickHashtags.Click += btnPickHashtags_Click;
 
             this.lblAlbumMode.AutoSize = true;
             this.lblAlbumMode.Text = "Album mode";
@@ -1322,7 +1321,7 @@ namespace FbZipToBluesky
 
             this.Controls.Add(this.mainScrollPanel);
 
-            this.Load += FormPreview_Load!;
+            this.Load += FormPreview_Load;
         }
         #endregion
     }
