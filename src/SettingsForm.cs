@@ -85,7 +85,7 @@ namespace FbZipToBluesky
 
             // Clamped to the control's 0 to 500 range because assigning a Value outside it throws;
             // a stored 750 shows as 500.
-            numMaxUploadsPerSession.Value = Math.Max(0, Math.Min(500, s.MaxUploadsPerSession));
+            numMaxUploadsPerSession.Value = Math.Max(numMaxUploadsPerSession.Minimum, Math.Min(numMaxUploadsPerSession.Maximum, s.MaxUploadsPerSession));
         }
 
         private void SaveSettingsFromUI()

@@ -46,10 +46,9 @@ namespace FbZipToBluesky.Services
             _fileUnreadable = false;
             try
             {
-                string fullPath = PathFile;
-                if (File.Exists(fullPath))
+                if (File.Exists(PathFile))
                 {
-                    string json = File.ReadAllText(fullPath);
+                    string json = File.ReadAllText(PathFile);
                     var list = JsonSerializer.Deserialize<List<string>>(json);
                     if (list != null)
                     {

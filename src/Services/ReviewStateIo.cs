@@ -47,7 +47,7 @@ namespace FbZipToBluesky.Services
                     postState.Media.Add(new SavedMediaEntry
                     {
                         Caption = (post.PerMediaText != null && i < post.PerMediaText.Count ? post.PerMediaText[i] : "") ?? "",
-                        ExtractedTextIndex = ((post.PerMediaExtractedTextIndex != null && i < post.PerMediaExtractedTextIndex.Count) ? post.PerMediaExtractedTextIndex[i] : -1),
+                        ExtractedTextIndex = (post.PerMediaExtractedTextIndex != null && i < post.PerMediaExtractedTextIndex.Count) ? post.PerMediaExtractedTextIndex[i] : -1,
                         IncludeInUpload = (post.PerMediaIncludeInUpload != null && i < post.PerMediaIncludeInUpload.Count) ? post.PerMediaIncludeInUpload[i] : true,
                         Hashtags = post.PerMediaHashtags != null && i < post.PerMediaHashtags.Count && post.PerMediaHashtags[i] != null
                             ? post.PerMediaHashtags[i].ToList()
