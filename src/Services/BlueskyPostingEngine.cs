@@ -119,9 +119,10 @@ public static class BlueskyPostingEngine
 
         if (!dryRun)
         {
-            // With more than one blob, the images go together in one multi-image post and each
-            // video goes out as a video post of its own, since one post cannot hold both.
-            if (blobIds.Count <= 1)
+            // A lone image goes out as a single post. Otherwise each video goes out as a video post
+            // of its own and the images go together in one multi-image post, since one post cannot
+            // hold both.
+            if (blobIds.Count == 0 || (blobIds.Count == 1 && !IsVideoMime(blobMimes[0])))
             {
                 if (blobIds.Count == 0)
                 {
@@ -139,38 +140,20 @@ public static class BlueskyPostingEngine
                 }
                 else
                 {
-                    // The type is that of the media that produced blobIds[0].
-                    string firstMime = blobMimes[0];
-                    if (IsVideoMime(firstMime))
+                    logs.Add("[INFO] Creating single post...");
+                    var create = await client.CreatePostDetailedAsync(text, blobIds.FirstOrDefault(), post.Timestamp);
+                    if (!create.Success)
                     {
-                        logs.Add("[INFO] Creating video post...");
-                        var create = await client.CreateVideoPostDetailedAsync(text, blobIds[0], post.Timestamp);
-                        if (!create.Success)
-                        {
-                            logs.Add($"[ERROR] Failed to create video post (HTTP {create.StatusCode})");
-                            logs.Add("[DEBUG] Response: " + create.ResponseText);
-                            hasError = true;
-                        }
-                        else
-                            logs.Add("[INFO] Video post created successfully.");
+                        logs.Add($"[ERROR] Failed to create post (HTTP {create.StatusCode})");
+                        logs.Add("[DEBUG] Request: " + create.RequestJson);
+                        logs.Add("[DEBUG] Response: " + create.ResponseText);
+                        hasError = true;
                     }
                     else
                     {
-                        logs.Add("[INFO] Creating single post...");
-                        var create = await client.CreatePostDetailedAsync(text, blobIds.FirstOrDefault(), post.Timestamp);
-                        if (!create.Success)
-                        {
-                            logs.Add($"[ERROR] Failed to create post (HTTP {create.StatusCode})");
-                            logs.Add("[DEBUG] Request: " + create.RequestJson);
-                            logs.Add("[DEBUG] Response: " + create.ResponseText);
-                            hasError = true;
-                        }
-                        else
-                        {
-                            logs.Add("[INFO] Post created successfully.");
-                            logs.Add("[DEBUG] Request: " + create.RequestJson);
-                            logs.Add("[DEBUG] Response: " + create.ResponseText);
-                        }
+                        logs.Add("[INFO] Post created successfully.");
+                        logs.Add("[DEBUG] Request: " + create.RequestJson);
+                        logs.Add("[DEBUG] Response: " + create.ResponseText);
                     }
                 }
             }
